@@ -84,7 +84,7 @@ namespace MelroNo
                 int j = 0;
                 for (j = 0; j < ports[i].Length; j++)
                 { 
-                    if (Char.IsUpper(ports[i][j]) == false && Char.IsDigit(ports[i][j]) == false)
+                    if (ports[i][0] != '/' && Char.IsUpper(ports[i][j]) == false && Char.IsDigit(ports[i][j]) == false)
                     {
                         break;
                     }
@@ -223,9 +223,9 @@ namespace MelroNo
         {
             if (cmd != "")
             {
-                serialPortWrite(cmd);
                 rcvOK = false;
                 rcvERR = false;
+                serialPortWrite(cmd);
             }
             else
             {
@@ -299,7 +299,7 @@ namespace MelroNo
                         int j = 0;
                         for (j = 0; j < ports[i].Length; j++)
                         {
-                            if (Char.IsUpper(ports[i][j]) == false && Char.IsDigit(ports[i][j]) == false)
+                            if (ports[i][0] != '/' && Char.IsUpper(ports[i][j]) == false && Char.IsDigit(ports[i][j]) == false)
                             {
                                 break;
                             }
@@ -427,7 +427,7 @@ namespace MelroNo
                     int j = 0;
                     for (j = 0; j < ports[i].Length; j++)
                     {
-                        if (Char.IsUpper(ports[i][j]) == false && Char.IsDigit(ports[i][j]) == false)
+                        if (ports[i][0] != '/' && Char.IsUpper(ports[i][j]) == false && Char.IsDigit(ports[i][j]) == false)
                         {
                             break;
                         }
