@@ -9,6 +9,7 @@ files in --folder. Each byte takes the line's time at the baud rate set on the p
 import argparse
 import os
 import pty
+import sys
 import select
 import signal
 import termios
@@ -183,7 +184,7 @@ def main():
     if os.path.lexists(args.port):
         os.remove(args.port)
     os.symlink(os.ttyname(slave), args.port)
-    signal.signal(signal.SIGTERM, lambda *_: exit(0))
+    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     try:
         Device(master, args.folder, args.password).run()
     except KeyboardInterrupt:

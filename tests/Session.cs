@@ -108,7 +108,7 @@ namespace MelroNo.Tests
         public void Open()
         {
             Click("btn_comm_open");
-            WaitFor(() => Enabled("btn_import"), "file mode");
+            WaitFor(() => Enabled("btn_export_rfid"), "file mode");
         }
 
         /// <summary>
