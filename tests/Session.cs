@@ -43,6 +43,7 @@ namespace MelroNo.Tests
                 Form.Shown += (sender, e) => shown.Set();
                 Application.Run(Form);
             });
+            ui.IsBackground = true;
             ui.Start();
             Assert.True(shown.WaitOne(30000), "form shown");
         }
@@ -130,9 +131,9 @@ namespace MelroNo.Tests
         /// </summary>
         public void WaitForMessage(string text)
         {
-            Func<bool> shown = () => Forms().Any(f => All(f).OfType<Label>().Any(l => l.Text == text));
-            WaitFor(shown, "message " + text);
-            WaitFor(() => !shown(), "message closed");
+            Form box = null;
+            WaitFor(() => (box = Forms().FirstOrDefault(f => All(f).OfType<Label>().Any(l => l.Text == text))) != null, "message " + text);
+            WaitFor(() => box.IsDisposed, "message closed");
         }
 
         public void Drop(string path)
@@ -164,7 +165,7 @@ namespace MelroNo.Tests
         public void Dispose()
         {
             Form.Invoke(new MethodInvoker(Form.Close));
-            ui.Join();
+            ui.Join(30000);
             StopDevice();
             Directory.Delete(Folder, true);
         }
