@@ -3,7 +3,8 @@
  *   class|friendly name (<port>)|hardware ID     e.g.
  *   Ports|STMicroelectronics Virtual COM Port (/dev/ttyACM0)|USB\VID_0483&PID_5740
  * A device belongs to the enumerator its hardware ID starts with ("USB\...")
- * and is present while its port node exists.
+ * and is present while its port node exists. Without a readable table the call fails
+ * as Windows' does, with INVALID_HANDLE_VALUE.
  * Build: gcc -shared -fPIC -o libsetupapi.so setupapi.c */
 #include <stdio.h>
 #include <stdlib.h>
@@ -43,6 +44,10 @@ void *SetupDiGetClassDevs(void *classGuid, const char *enumerator, void *hwndPar
     FILE *table = path != NULL ? fopen(path, "r") : NULL;
     size_t enumLength = enumerator != NULL ? strlen(enumerator) : 0;
     deviceCount = 0;
+    if (table == NULL)
+    {
+        return (void *)-1;
+    }
     while (table != NULL && deviceCount < MAX_DEVICES && fgets(line, sizeof(line), table) != NULL)
     {
         char *fields[3];

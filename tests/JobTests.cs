@@ -58,6 +58,20 @@ namespace MelroNo.Tests
         }
 
         [Fact]
+        public void ImportTimesOutWhenTheDeviceNeverAnswers()
+        {
+            using (Session s = new Session())
+            {
+                s.Open();
+                s.SignalDevice("STOP");
+                s.Click("btn_import");
+                s.AnswerDialog(WriteText(s.PathOf("chosen.txt"), 100));
+                s.WaitForMessage("Device Time Out!");
+                Assert.True(s.Enabled("btn_import"));
+            }
+        }
+
+        [Fact]
         public void CreateDefaultParaSavesTheDeviceFile()
         {
             using (Session s = new Session())
@@ -130,6 +144,26 @@ namespace MelroNo.Tests
                 s.DeviceChanged();
                 Session.WaitFor(() => s.Enabled("btn_comm_close") == false, "port closed");
                 Assert.Empty(s.PortItems());
+            }
+        }
+
+        [Fact]
+        public void OpenGoesOnWhenTheDeviceTableCannotBeRead()
+        {
+            string table = Environment.GetEnvironmentVariable("SETUPAPI_DEVICES");
+            using (Session s = new Session())
+            {
+                Environment.SetEnvironmentVariable("SETUPAPI_DEVICES", s.PathOf("missing.txt"));
+                try
+                {
+                    s.Click("btn_comm_open");
+                    s.WaitForMessage("There is no device.");
+                    Session.WaitFor(() => s.Enabled("btn_export_rfid"), "file mode");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SETUPAPI_DEVICES", table);
+                }
             }
         }
 

@@ -152,11 +152,17 @@ namespace MelroNo.Tests
             Form.Invoke(new MethodInvoker(() => wndProc.Invoke(Form, new object[] { Message.Create(Form.Handle, 0x219, (IntPtr)7, IntPtr.Zero) })));
         }
 
+        public void SignalDevice(string signal)
+        {
+            Process.Start("kill", "-" + signal + " " + device.Id).WaitForExit();
+        }
+
         public void StopDevice()
         {
             if (device != null)
             {
-                Process.Start("kill", device.Id.ToString()).WaitForExit();
+                SignalDevice("CONT");
+                SignalDevice("TERM");
                 device.WaitForExit();
                 device = null;
             }

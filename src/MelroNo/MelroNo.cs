@@ -1614,13 +1614,13 @@ namespace MelroNo
             catch (Exception ex)
             {
                 AutoClosingMessageBox.Show(ex.Message);
-                return null;
+                return "";
             }
         }
 
         private void timerXmodemWait_Tick(object sender, EventArgs e)
         {
-            if (!bImport && !bExport)
+            if (!bImport && !bExport && !bComPortBusy)
             {
                 return;
             }
