@@ -48,7 +48,7 @@ void *SetupDiGetClassDevs(void *classGuid, const char *enumerator, void *hwndPar
     {
         return (void *)-1;
     }
-    while (table != NULL && deviceCount < MAX_DEVICES && fgets(line, sizeof(line), table) != NULL)
+    while (deviceCount < MAX_DEVICES && fgets(line, sizeof(line), table) != NULL)
     {
         char *fields[3];
         line[strcspn(line, "\r\n")] = '\0';
@@ -69,10 +69,7 @@ void *SetupDiGetClassDevs(void *classGuid, const char *enumerator, void *hwndPar
         }
         deviceCount++;
     }
-    if (table != NULL)
-    {
-        fclose(table);
-    }
+    fclose(table);
     return (void *)1;
 }
 
