@@ -186,19 +186,15 @@ namespace MelroNo
             }
             string cmd = "";
             byte[] buffcmd;
-            string strcmd;
-            byte[] bcmd;
             switch (list)
             {
                 case CmdListEnum.cmdESC:
                     buffcmd = Encoding.Default.GetBytes(new char[] { (char)27, (char)27, (char)27 });
-                    strcmd = System.Text.Encoding.Default.GetString(buffcmd);
-                    cmd = strcmd;
+                    cmd = System.Text.Encoding.Default.GetString(buffcmd);
                     break;
                 case CmdListEnum.cmdLGN:
-                    bcmd = Encoding.Default.GetBytes(new char[] { (char)6, (char)6, (char)6 });
-                    strcmd = System.Text.Encoding.Default.GetString(bcmd);
-                    cmd = strcmd;
+                    buffcmd = Encoding.Default.GetBytes(new char[] { (char)6, (char)6, (char)6 });
+                    cmd = System.Text.Encoding.Default.GetString(buffcmd);
                     break;
                 case CmdListEnum.cmdPWD:
                     cmd = cbb_comm_password.Text;
@@ -209,8 +205,8 @@ namespace MelroNo
                     cmd = cmd + "\r\n";
                     break;
                 case CmdListEnum.cmdEXT:
-                    byte[] buffcmd1 = Encoding.Default.GetBytes(new char[] { (char)27, (char)27, (char)27 });
-                    cmd = System.Text.Encoding.Default.GetString(buffcmd1);
+                    buffcmd = Encoding.Default.GetBytes(new char[] { (char)27, (char)27, (char)27 });
+                    cmd = System.Text.Encoding.Default.GetString(buffcmd);
                     break;
                 default:
                     cmd = "";
