@@ -1577,7 +1577,7 @@ namespace MelroNo
                     throw new Exception("There is no device.");
                 }
                 HardWareOperation.SP_DEVINFO_DATA spDevice = new HardWareOperation.SP_DEVINFO_DATA();
-                spDevice.cbSize = (int)24 + Marshal.SizeOf(typeof(IntPtr));
+                spDevice.cbSize = 24 + Marshal.SizeOf(typeof(IntPtr));
                 spDevice.devInst = 0;
                 spDevice.classGuid = Guid.Empty;
                 spDevice.reserved = (System.UIntPtr)0;
